@@ -148,7 +148,7 @@ namespace TUT
             frmTUT TUT = new frmTUT();
 
             // Read menu option information
-            RegistryKey TUTRegistry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\trayvendor.example\TUT");
+            RegistryKey TUTRegistry = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\trayvendor.example\TUT");
 
             if (TUTRegistry != null)
             {
@@ -168,6 +168,8 @@ namespace TUT
                     TUT.menuTodaySpeak.Checked = true;
                 else
                     TUT.menuTodaySpeak.Checked = false;
+
+                TUTRegistry.Close();
             }
             else
             {
@@ -177,13 +179,15 @@ namespace TUT
             }
 
             // Check whether we are set to load on startup
-            RegistryKey TUTStartup = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
+            RegistryKey TUTStartup = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
 
             // This assumes the Run key exists; a null key here throws before the form is shown.
             if (TUTStartup.GetValue("TUT") != null)
                 TUT.menuStartup.Checked = true;
             else
                 TUT.menuStartup.Checked = false;
+
+            TUTStartup.Close();
 
             Application.Run(TUT);
         }
@@ -259,36 +263,42 @@ namespace TUT
 
             // CreateSubKey opens the key if it exists, so every toggle rewrites the value as "1"
             // or "0" to match the new check state.
-            RegistryKey TUTRegistry = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\trayvendor.example\TUT");
+            RegistryKey TUTRegistry = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\trayvendor.example\TUT");
 
             if (menuSpeak.Checked)
                 TUTRegistry.SetValue("Speak", "1");
             else
                 TUTRegistry.SetValue("Speak", "0");
+
+            TUTRegistry.Close();
         }
 
         private void menuToday_Click(object sender, System.EventArgs e)
         {
             menuToday.Checked = !menuToday.Checked;
             
-            RegistryKey TUTRegistry = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\trayvendor.example\TUT");
+            RegistryKey TUTRegistry = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\trayvendor.example\TUT");
 
             if (menuToday.Checked)
                 TUTRegistry.SetValue("Today", "1");
             else
                 TUTRegistry.SetValue("Today", "0");
+
+            TUTRegistry.Close();
         }
 
         private void menuTodaySpeak_Click(object sender, System.EventArgs e)
         {
             menuTodaySpeak.Checked = !menuTodaySpeak.Checked;
 
-            RegistryKey TUTRegistry = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\trayvendor.example\TUT");
+            RegistryKey TUTRegistry = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\trayvendor.example\TUT");
 
             if (menuTodaySpeak.Checked)
                 TUTRegistry.SetValue("TodaySpeak", "1");
             else
                 TUTRegistry.SetValue("TodaySpeak", "0");
+
+            TUTRegistry.Close();
         }
 
 
@@ -296,16 +306,15 @@ namespace TUT
         {
             menuStartup.Checked = !menuStartup.Checked;
 
-            // Writing under LocalMachine needs administrative rights; without them this call
-            // throws.
-            RegistryKey TUTStartup = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
+            RegistryKey TUTStartup = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
             
-            // DeleteValue throws if the "TUT" value is absent, such as when it was removed outside
-            // the program.
+            // The "TUT" value may have been removed outside the program: then there is nothing to delete.
             if (!menuStartup.Checked)
-                TUTStartup.DeleteValue("TUT");
+                TUTStartup.DeleteValue("TUT", false);
             else
                 TUTStartup.SetValue("TUT", Application.ExecutablePath.ToString());
+
+            TUTStartup.Close();
         }
 
         private void menuAbout_Click(object sender, System.EventArgs e)
@@ -335,7 +344,9 @@ namespace TUT
             uptime.NextValue();
             // The counter reports seconds as a float, so 90061 becomes 1 day, 1 hour, 1 minute and
             // 1 second.
-            return TimeSpan.FromSeconds(uptime.NextValue());
+            float seconds = uptime.NextValue();
+            uptime.Dispose();
+            return TimeSpan.FromSeconds(seconds);
         }
     }
 }

@@ -22,11 +22,12 @@ namespace TUT.Tests
 
         public frmTUTTests()
         {
-            // The tests run under MONO_REGISTRY_PATH (see README); each starts with no options stored
-            // and an empty Run key, and with an espeak-ng first on PATH that records what it is told.
-            Assert.NotNull(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"));
-            Registry.LocalMachine.DeleteSubKeyTree(OptionsKey, false);
-            Registry.LocalMachine.CreateSubKey(RunKey).DeleteValue("TUT", false);
+            // The tests run with a fresh HOME, which holds Mono's registry for the current user (see
+            // README); each starts with no options stored and an empty Run key, and with an espeak-ng
+            // first on PATH that records what it is told.
+            Assert.StartsWith(Path.GetTempPath(), Environment.GetEnvironmentVariable("HOME"));
+            Registry.CurrentUser.DeleteSubKeyTree(OptionsKey, false);
+            Registry.CurrentUser.CreateSubKey(RunKey).DeleteValue("TUT", false);
             string bin = Path.GetDirectoryName(speechLog);
             Directory.CreateDirectory(bin);
             File.WriteAllText(Path.Combine(bin, "espeak-ng"), "#!/bin/sh\necho \"$*\" >> \"" + speechLog + "\"\n");
@@ -107,10 +108,10 @@ namespace TUT.Tests
         public void StartReadsStoredOptions()
         {
             Assert.Equal(new[] { true, true, false, false }, StartChecks());
-            RegistryKey options = Registry.LocalMachine.CreateSubKey(OptionsKey);
+            RegistryKey options = Registry.CurrentUser.CreateSubKey(OptionsKey);
             options.SetValue("Speak", "0");
             options.SetValue("TodaySpeak", "1");
-            Registry.LocalMachine.CreateSubKey(RunKey).SetValue("TUT", "TUT.exe");
+            Registry.CurrentUser.CreateSubKey(RunKey).SetValue("TUT", "TUT.exe");
             Assert.Equal(new[] { false, true, true, true }, StartChecks());
         }
 
@@ -125,7 +126,7 @@ namespace TUT.Tests
                 {
                     menu.PerformClick();
                     Assert.Equal(check, menu.Checked);
-                    Assert.Equal(check ? "1" : "0", Registry.LocalMachine.OpenSubKey(OptionsKey).GetValue(option));
+                    Assert.Equal(check ? "1" : "0", Registry.CurrentUser.OpenSubKey(OptionsKey).GetValue(option));
                 }
             }
         }
@@ -136,9 +137,14 @@ namespace TUT.Tests
             RunMain(form =>
             {
                 Menu(form, "menuStartup").PerformClick();
-                Assert.Equal(Application.ExecutablePath, Registry.LocalMachine.OpenSubKey(RunKey).GetValue("TUT"));
+                Assert.Equal(Application.ExecutablePath, Registry.CurrentUser.OpenSubKey(RunKey).GetValue("TUT"));
                 Menu(form, "menuStartup").PerformClick();
-                Assert.Null(Registry.LocalMachine.OpenSubKey(RunKey).GetValue("TUT"));
+                Assert.Null(Registry.CurrentUser.OpenSubKey(RunKey).GetValue("TUT"));
+                // Checked again, then the value is removed outside the program before it is unchecked.
+                Menu(form, "menuStartup").PerformClick();
+                Registry.CurrentUser.CreateSubKey(RunKey).DeleteValue("TUT");
+                Menu(form, "menuStartup").PerformClick();
+                Assert.False(Menu(form, "menuStartup").Checked);
             });
         }
 
