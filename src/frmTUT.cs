@@ -312,7 +312,7 @@ namespace TUT
             if (!menuStartup.Checked)
                 TUTStartup.DeleteValue("TUT", false);
             else
-                TUTStartup.SetValue("TUT", Application.ExecutablePath.ToString());
+                TUTStartup.SetValue("TUT", Application.ExecutablePath);
 
             TUTStartup.Close();
         }
